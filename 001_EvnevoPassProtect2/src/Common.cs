@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace Evnevo.PassProtect2
+{
+	public class Common
+	{
+		public static Dictionary<string, byte[]> dicKey
+		{
+			get;
+			set;
+		}
+
+		public static Dictionary<string, byte[]> dicvector
+		{
+			get;
+			set;
+		}
+
+		public static bool CreateKey(string sCommonPassword, int iCommonKeySize, int iVectorSize, out byte[] CommonKey, out byte[] CommonIV, out string errMsg)
+		{
+			CommonKey = null;
+			CommonIV = null;
+			errMsg = string.Empty;
+
+			try
+			{
+				
+				// 共通鍵を作成する
+				byte[] bKeySalt = new UTF8Encoding().GetBytes("SALT_PLACEHOLDER"); // 塩を作成
+				var salt = new Rfc2898DeriveBytes(sCommonPassword, bKeySalt); // Rfc2898DeriveBytesへ入力値と塩を設定
+				salt.IterationCount = 10000; // ハッシュ計算を行う繰り返し回数
+
+				// Rfc2898DeriveBytesから指定した長さのハッシュ値を取得
+				CommonKey = salt.GetBytes(iCommonKeySize);
+				CommonIV = salt.GetBytes(iVectorSize);
+			}
+			catch (Exception ex)
+			{
+				errMsg = ex.Message;
+				return false;
+			}
+			return true;
+		}
+	}
+}
