@@ -49,8 +49,8 @@ namespace Evnevo.PassProtect2
 						return string.Empty; //暗号文はエラー
 					}
 					// 後の復号化作業用に鍵を保存
-					Common.dicKey.Add(sCommonPassword, CommonKey);
-					Common.dicvector.Add(sCommonPassword, CommonIV);
+					Common.dicKey[sCommonPassword] = CommonKey;
+					Common.dicvector[sCommonPassword] = CommonIV;
 				}
 
 

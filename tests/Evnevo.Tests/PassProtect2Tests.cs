@@ -1,3 +1,4 @@
+using System.Linq;
 using Evnevo.PassProtect2;
 using static Evnevo.Tests.Runner;
 
@@ -28,6 +29,18 @@ namespace Evnevo.Tests
             string err;
             Equal("", Decode.DecryptStringAES("not base64 !", "pass-1", out err), "decrypted bad input");
             Check(err != "", "bad Base64 reports an error");
+        }
+    
+        public static void FirstUsesOfAPassAtOnceAllSucceed()
+        {
+            Common.dicKey = null;
+            string[] errors = Enumerable.Range(0, 4).AsParallel().WithDegreeOfParallelism(4).Select(i =>
+            {
+                string err;
+                Protect.EncryptStringAES("log " + i, "pass-at-once", out err);
+                return err;
+            }).ToArray();
+            Check(errors.All(e => e == ""), "errors: " + string.Join(" | ", errors));
         }
     }
 }
