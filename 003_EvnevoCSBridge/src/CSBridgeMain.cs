@@ -27,6 +27,11 @@ namespace Evnevo.CSBridge
         /// </summary>
         private readonly object LockObj = new object();
 
+        /// <summary>
+        /// Guards LOCALMESSAGELOG.csv, which failed sends append to and SendPrevousLogToCloud empties.
+        /// </summary>
+        private readonly object CsvLockObj = new object();
+
         private string AppFolderPath { get; set; }
 
         public bool IsNetworkAvailable()
@@ -160,15 +165,43 @@ namespace Evnevo.CSBridge
             string strRet;
             // Link is always 0 for questionnaire sends. The answer text goes in the last argument.
             e.Result = qaAccess.AddMsgLog(model.S_SRAL_No, model.Symbol, model.MsgID, 0, out strRet, model.MsgQuery);
+
+            // A log that could not be sent is kept in the app folder until SendPrevousLogToCloud.
+            if (!(bool)e.Result)
+            {
+                lock (CsvLockObj)
+                {
+                    CSVHelper.CSVHelper csv = new CSVHelper.CSVHelper(AppFolderPath);
+                    List<LocalMsgLogModel> kept = csv.ReadCSV();
+                    kept.Add(model);
+                    csv.WriteCSV(kept);
+                }
+            }
         }
 
         /// <param name="appPath"></param>
         public void SetAppFolderPath(string appPath)
         {
+            AppFolderPath = appPath;
         }
 
+        /// <summary>
+        /// Takes the kept logs out of the CSV and sends each again; one that fails again is kept anew.
+        /// </summary>
         public void SendPrevousLogToCloud()
         {
+            List<LocalMsgLogModel> kept;
+            lock (CsvLockObj)
+            {
+                CSVHelper.CSVHelper csv = new CSVHelper.CSVHelper(AppFolderPath);
+                kept = csv.ReadCSV();
+                csv.WriteCSV(new List<LocalMsgLogModel>());
+            }
+
+            foreach (LocalMsgLogModel model in kept)
+            {
+                AddMsgLogHasMsgQuery(model);
+            }
         }
 
         /// <summary>

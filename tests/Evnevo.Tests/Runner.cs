@@ -43,6 +43,19 @@ namespace Evnevo.Tests
             }
         }
 
+        /// <summary>Waits up to ms milliseconds for condition, for work that runs on other threads.</summary>
+        public static bool WaitUntil(Func<bool> condition, int ms = 8000)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); !condition(); System.Threading.Thread.Sleep(100))
+            {
+                if (DateTime.Now > end)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         public static void Equal(object expected, object actual, string what)
         {
             Check(Equals(expected, actual), what + ": expected <" + expected + "> but was <" + actual + ">");

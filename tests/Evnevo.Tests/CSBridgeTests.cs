@@ -1,0 +1,91 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Evnevo.CSBridge;
+using Evnevo.CSBridge.Models;
+using static Evnevo.Tests.Runner;
+
+namespace Evnevo.Tests
+{
+    public static class CSBridgeTests
+    {
+        private static string NewAppFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "evnevo-tests-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        private static LocalMsgLogModel[] Kept(string folder)
+        {
+            return new Evnevo.CSBridge.CSVHelper.CSVHelper(folder).ReadCSV().ToArray();
+        }
+
+        private static int ReceivedCount(string symbol)
+        {
+            return QAStub.Received().Count(l => l.Contains("\tSymbol=" + symbol + "\t"));
+        }
+
+        public static void LogsAreSentThroughQAAccess()
+        {
+            QAStub.Start();
+            QAStub.PointAt(QAStub.ApiUrl);
+            string folder = NewAppFolder();
+            ICSBridgeMain bridge = new CSBridgeMain();
+            bridge.SetAppFolderPath(folder);
+            string strRet;
+            Check(bridge.AddMsgLog("SER-1", "B100", 100, 1, out strRet), "AddMsgLog started");
+            bridge.AddMsgLogHasMsgQuery("SER-1", "B200", 0, "q=1");
+            Check(WaitUntil(() => ReceivedCount("B100") == 1 && ReceivedCount("B200") == 1), "both logs arrived");
+            Check(QAStub.Received().Any(l => l.Contains("Symbol=B200\tMsgID=0\tLink=0") && l.EndsWith("MsgQuery=q=1")), "questionnaire log fields");
+            Equal(0, Kept(folder).Length, "nothing kept");
+        }
+
+        public static void UnsentLogIsKeptAndResentOnce()
+        {
+            QAStub.Start();
+            QAStub.PointAt("http://localhost:5181/API/");
+            string folder = NewAppFolder();
+            ICSBridgeMain bridge = new CSBridgeMain();
+            bridge.SetAppFolderPath(folder);
+            bridge.AddMsgLogHasMsgQuery("SER-2", "K100", 0, "a,\"b\"");
+            Check(WaitUntil(() => Kept(folder).Length == 1), "log kept while the API is down");
+            LocalMsgLogModel kept = Kept(folder)[0];
+            Equal("SER-2|K100|0|True|a,\"b\"", string.Join("|", kept.S_SRAL_No, kept.Symbol, kept.MsgID, kept.IsSouSa, kept.MsgQuery), "kept log");
+
+            QAStub.PointAt(QAStub.ApiUrl);
+            bridge.SendPrevousLogToCloud();
+            Check(WaitUntil(() => ReceivedCount("K100") == 1), "kept log resent");
+            Equal(0, Kept(folder).Length, "CSV emptied");
+            bridge.SendPrevousLogToCloud();
+            Thread.Sleep(500);
+            Equal(1, ReceivedCount("K100"), "sent once");
+        }
+
+        public static void TerminalAbortsASendInFlight()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 5182);
+            silent.Start();
+            try
+            {
+                QAStub.PointAt("http://localhost:5182/API/");
+                string folder = NewAppFolder();
+                ICSBridgeMain bridge = new CSBridgeMain();
+                bridge.SetAppFolderPath(folder);
+                bridge.AddMsgLogHasMsgQuery("SER-3", "T100", 0, "q");
+                Thread.Sleep(500);
+                bridge.Terminal();
+                // Without the abort the send would time out after 3 s and be kept in the CSV.
+                Thread.Sleep(4000);
+                Equal(0, Kept(folder).Length, "aborted send not kept");
+            }
+            finally
+            {
+                silent.Stop();
+                QAStub.PointAt(QAStub.ApiUrl);
+            }
+        }
+    }
+}
