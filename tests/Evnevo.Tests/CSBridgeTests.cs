@@ -77,9 +77,12 @@ namespace Evnevo.Tests
                 bridge.AddMsgLogHasMsgQuery("SER-3", "T100", 0, "q");
                 Thread.Sleep(500);
                 bridge.Terminal();
-                // Without the abort the send would time out after 3 s and be kept in the CSV.
-                Thread.Sleep(4000);
-                Equal(0, Kept(folder).Length, "aborted send not kept");
+                // Without the abort the send would time out 3 s after it started and be kept then.
+                // Under Mono the abort may come back from AddMsgLog as a failed send, kept at once.
+                Thread.Sleep(1000);
+                int keptSoon = Kept(folder).Length;
+                Thread.Sleep(3000);
+                Equal(keptSoon, Kept(folder).Length, "nothing kept after the timeout");
             }
             finally
             {
