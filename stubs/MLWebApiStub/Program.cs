@@ -1,8 +1,8 @@
 /*
  * Stub: a small working replacement of the ML web API, which can't be had here.
  * mono MLWebApiStub.exe [port] [consumer key] [consumer secret] listens on http://localhost:<port>/
- * (default 5090, example-key, example-secret). It checks the WSSE digest of api/user/autoregist and
- * api/user/autoupdate and the OAuth 1.0 HMAC-SHA1 signature of every other call, keeps its users
+ * (default 5090, example-key, example-secret). It checks the WSSE digest and Created time (UTC, within
+ * 5 minutes) of api/user/autoregist and api/user/autoupdate and the OAuth 1.0 HMAC-SHA1 signature of every other call, keeps its users
  * and tokens in memory, gives each new user one login info (sid 1000 + n) with goods 1 to 3 and their
  * transaction details, and answers XML, or MLErrorInfo with an error code; a bad signature or an
  * unknown token answers 401.
@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -231,7 +232,10 @@ namespace MLWebApiStub
             return xml.Append("</" + root + ">").ToString();
         }
 
-        /// <summary>PasswordDigest must be Base64(SHA1(nonce + Created + consumer secret)) for this consumer key.</summary>
+        /// <summary>
+        /// PasswordDigest must be Base64(SHA1(nonce + Created + consumer secret)) for this consumer key, and
+        /// Created ("yyyy-MM-dd HH:mm:ssZ", UTC) within 5 minutes of now.
+        /// </summary>
         private static void CheckWsse(string header)
         {
             var fields = (header ?? "").Replace("UsernameToken ", "").Split(new[] { ", " }, StringSplitOptions.None)
@@ -239,6 +243,12 @@ namespace MLWebApiStub
             string user, digest, created, nonce;
             if (!fields.TryGetValue("Username", out user) || !fields.TryGetValue("PasswordDigest", out digest)
                 || !fields.TryGetValue("Created", out created) || !fields.TryGetValue("Nonce", out nonce) || user != consumerKey)
+            {
+                throw new Failure(401, "PD00401");
+            }
+            DateTime at;
+            if (!DateTime.TryParseExact(created, "u", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out at)
+                || Math.Abs((DateTime.UtcNow - at).TotalMinutes) > 5)
             {
                 throw new Failure(401, "PD00401");
             }

@@ -43,20 +43,25 @@ namespace Evnevo.Tests
             MLUserInfo info;
             Equal(MLErrCode.NGUserExist, ml.AddMlUser(userId, "pass-2", out info, out err), "duplicate user");
             Equal(MLErrCode.NGParamUser, ml.AddMlUser("", "pass-2", out info, out err), "no user id");
+            // Form delimiters in a user id or password arrive as they are; test.sh runs this in a time zone
+            // that is not UTC, where a Created stamp that is not UTC is refused.
+            Equal(MLErrCode.OK, ml.AddMlUser(userId + " a&b=c", "p&ss=1+2%", out info, out err), "AddMlUser with form delimiters " + err);
+            Equal(userId + " a&b=c", info.userInfo.userid, "user id with form delimiters");
+            TokenOf(ml, userId + " a&b=c", "p&ss=1+2%");
 
             MLUpdUserInfo upd;
-            Equal(MLErrCode.OK, ml.UpdateMlUser(userId, "pass-1", "pass-2", out upd, out err), "UpdateMlUser " + err);
+            Equal(MLErrCode.OK, ml.UpdateMlUser(userId, "pass-1", "pass+2&x", out upd, out err), "UpdateMlUser " + err);
             Equal(userId, upd.userInfo.userid, "updated user");
             Equal(MLErrCode.NGUpdate, ml.UpdateMlUser(userId, "pass-1", "pass-3", out upd, out err), "wrong old password");
-            Equal(MLErrCode.NGParamUser, ml.UpdateMlUser(userId, "pass-2", "", out upd, out err), "no new password");
+            Equal(MLErrCode.NGParamUser, ml.UpdateMlUser(userId, "pass+2&x", "", out upd, out err), "no new password");
 
             Token token;
             Equal(MLErrCode.NGNoData, ml.GetToken(userId, "pass-1", out token, out err), "old password");
-            token = TokenOf(ml, userId, "pass-2");
+            token = TokenOf(ml, userId, "pass+2&x");
             Check(token.OAuthTokenSecret.Length > 0 && token.MUID.Length > 0 && token.ExpireTime.Length > 0, "token fields");
 
             Equal(MLErrCode.OK, ml.DeleteMlUser(token, out err), "DeleteMlUser " + err);
-            Equal(MLErrCode.NGNoData, ml.GetToken(userId, "pass-2", out token, out err), "deleted user");
+            Equal(MLErrCode.NGNoData, ml.GetToken(userId, "pass+2&x", out token, out err), "deleted user");
         }
 
         public static void SignedCallsAnswerTheUsersData()

@@ -49,7 +49,7 @@ namespace Evnevo.MLAM.API
             {
                 string userName = Settings.consumerKey;
                 string userSecret = Settings.consumerSecret;
-                DateTime time = DateTime.Now;
+                DateTime time = DateTime.UtcNow;
                 // The "u" format gives "yyyy-MM-dd HH:mm:ssZ".
                 string created = time.ToString("u");
 
@@ -63,16 +63,18 @@ namespace Evnevo.MLAM.API
                 string pwd = nonce + created + userSecret;
                 byte[] byteArray = Encoding.UTF8.GetBytes(pwd);
 
-                SHA1 sha1 = new SHA1CryptoServiceProvider();/*SHA1Managed　でも可*/
-                byte[] calchash = sha1.ComputeHash(byteArray);
-                pwd = Convert.ToBase64String(calchash);
+                using (SHA1 sha1 = new SHA1CryptoServiceProvider())/*SHA1Managed　でも可*/
+                {
+                    byte[] calchash = sha1.ComputeHash(byteArray);
+                    pwd = Convert.ToBase64String(calchash);
+                }
                 byteArray = System.Text.Encoding.UTF8.GetBytes(nonce);
                 nonce = Convert.ToBase64String(byteArray);
 
                 string reqHead = string.Format(reqHeadFmt, userName, pwd, created, nonce);
 
                 // ユーザ登録情報
-                string reqBody = string.Format(reqBodyFmt, userId, userPass);
+                string reqBody = string.Format(reqBodyFmt, HttpUtility.UrlEncode(userId), HttpUtility.UrlEncode(userPass));
 
                 // 通信実行
                 string res = string.Empty;

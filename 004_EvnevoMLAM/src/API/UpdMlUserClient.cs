@@ -48,7 +48,7 @@ namespace Evnevo.MLAM.API
                 // 更新
 
                 string userSecret = Settings.consumerSecret;
-                DateTime time = DateTime.Now;
+                DateTime time = DateTime.UtcNow;
                 string created = time.ToString("u");
 
                 Guid guid = System.Guid.NewGuid();
@@ -59,16 +59,18 @@ namespace Evnevo.MLAM.API
                 string pwd = nonce + created + userSecret;
                 byte[] byteArray = Encoding.UTF8.GetBytes(pwd);
 
-                SHA1 sha1 = new SHA1CryptoServiceProvider();/*SHA1Managed　でも可*/
-                byte[] calchash = sha1.ComputeHash(byteArray);
-                pwd = Convert.ToBase64String(calchash);
+                using (SHA1 sha1 = new SHA1CryptoServiceProvider())/*SHA1Managed　でも可*/
+                {
+                    byte[] calchash = sha1.ComputeHash(byteArray);
+                    pwd = Convert.ToBase64String(calchash);
+                }
                 byteArray = System.Text.Encoding.UTF8.GetBytes(nonce);
                 nonce = Convert.ToBase64String(byteArray);
 
                 string reqHead = string.Format(reqHeadFmt, userName, pwd, created, nonce);
 
                 // ユーザ登録情報
-                string reqBody = string.Format(reqBodyFmt, userId, oldPass, newPass);
+                string reqBody = string.Format(reqBodyFmt, HttpUtility.UrlEncode(userId), HttpUtility.UrlEncode(oldPass), HttpUtility.UrlEncode(newPass));
 
                 // 通信実行
                 string res = string.Empty;
