@@ -19,6 +19,11 @@ namespace Evnevo.PassProtect2
 			set;
 		}
 
+		/// <summary>
+		/// Guards dicKey and dicvector, which encryption and decryption on any thread read and fill.
+		/// </summary>
+		internal static readonly object LockObj = new object();
+
 		public static bool CreateKey(string sCommonPassword, int iCommonKeySize, int iVectorSize, out byte[] CommonKey, out byte[] CommonIV, out string errMsg)
 		{
 			CommonKey = null;

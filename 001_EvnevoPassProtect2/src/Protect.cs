@@ -27,31 +27,34 @@ namespace Evnevo.PassProtect2
 				
 				rijndaelCSP = new RijndaelManaged();
 
-				if (Common.dicKey == null)
-				{
-					Common.dicKey = new Dictionary<string, byte[]>();
-					Common.dicvector = new Dictionary<string, byte[]>();
-				}
-
 				byte[] CommonKey, CommonIV;
-				// 2024/01/30→一回作成したキーと乱数は指定した鍵から作成したものを使い続ける。
-
-				if (Common.dicKey.ContainsKey(sCommonPassword))
+				lock (Common.LockObj)
 				{
-					CommonKey = Common.dicKey[sCommonPassword];
-					CommonIV = Common.dicvector[sCommonPassword];
-				}
-				else
-				{
-					int iKeySize = rijndaelCSP.KeySize / 8; // 32byte * 8bit = 256bit
-					int iVectorSize = rijndaelCSP.BlockSize / 8; // 16byte * 8bit = 128bit
-					if (!Common.CreateKey(sCommonPassword, iKeySize, iVectorSize, out CommonKey, out CommonIV, out errMsg))
+					if (Common.dicKey == null)
 					{
-						return string.Empty; //暗号文はエラー
+						Common.dicKey = new Dictionary<string, byte[]>();
+						Common.dicvector = new Dictionary<string, byte[]>();
 					}
-					// 後の復号化作業用に鍵を保存
-					Common.dicKey[sCommonPassword] = CommonKey;
-					Common.dicvector[sCommonPassword] = CommonIV;
+
+					// 2024/01/30→一回作成したキーと乱数は指定した鍵から作成したものを使い続ける。
+
+					if (Common.dicKey.ContainsKey(sCommonPassword))
+					{
+						CommonKey = Common.dicKey[sCommonPassword];
+						CommonIV = Common.dicvector[sCommonPassword];
+					}
+					else
+					{
+						int iKeySize = rijndaelCSP.KeySize / 8; // 32byte * 8bit = 256bit
+						int iVectorSize = rijndaelCSP.BlockSize / 8; // 16byte * 8bit = 128bit
+						if (!Common.CreateKey(sCommonPassword, iKeySize, iVectorSize, out CommonKey, out CommonIV, out errMsg))
+						{
+							return string.Empty; //暗号文はエラー
+						}
+						// 後の復号化作業用に鍵を保存
+						Common.dicKey[sCommonPassword] = CommonKey;
+						Common.dicvector[sCommonPassword] = CommonIV;
+					}
 				}
 
 				// 暗号化用Encryptorの取得
