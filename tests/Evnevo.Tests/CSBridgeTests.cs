@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Evnevo.CSBridge;
 using Evnevo.CSBridge.Models;
+using Evnevo.CSBridge.Utilities;
 using static Evnevo.Tests.Runner;
 
 namespace Evnevo.Tests
@@ -89,6 +90,31 @@ namespace Evnevo.Tests
                 silent.Stop();
                 QAStub.PointAt(QAStub.ApiUrl);
             }
+        }
+
+        public static void AbortAfterTheRunEndsLeavesThePoolThreadsAlone()
+        {
+            var worker = new AbortableBackgroundWorker();
+            var done = new ManualResetEvent(false);
+            worker.RunWorkerCompleted += (s, e) => done.Set();
+            worker.RunWorkerAsync();
+            Check(done.WaitOne(5000), "run completed");
+            // The pool threads, the one that ran the work among them, take other work.
+            int aborted = 0;
+            var all = new CountdownEvent(16);
+            for (int i = 0; i < 16; i++)
+            {
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    try { Thread.Sleep(500); }
+                    catch (ThreadAbortException) { Interlocked.Increment(ref aborted); Thread.ResetAbort(); }
+                    finally { all.Signal(); }
+                });
+            }
+            Thread.Sleep(100);
+            worker.Abort();
+            Check(all.Wait(10000), "other work done");
+            Equal(0, aborted, "other work aborted");
         }
     }
 }

@@ -8,7 +8,8 @@ namespace Evnevo.CSBridge.Utilities
     public class AbortableBackgroundWorker : BackgroundWorker
     {
         /// <summary>
-        /// Captured when DoWork starts, so Abort targets the thread running the work.
+        /// Captured when DoWork starts and cleared when it ends, so Abort targets the thread only
+        /// while it runs the work, and not the pool thread that takes other work afterwards.
         /// </summary>
         private Thread _workerThread;
 
@@ -33,6 +34,10 @@ namespace Evnevo.CSBridge.Utilities
                 e.Cancel = true;
                 // Stops the abort from leaving OnDoWork, and the run is reported as cancelled.
                 Thread.ResetAbort();
+            }
+            finally
+            {
+                _workerThread = null;
             }
         }
     }
