@@ -1,5 +1,6 @@
 using System.Linq;
 using Evnevo.QAAccess;
+using Evnevo.QAAccess.Common;
 using static Evnevo.Tests.Runner;
 
 namespace Evnevo.Tests
@@ -16,7 +17,8 @@ namespace Evnevo.Tests
             string line = QAStub.Received().Last();
             Check(line.Contains("S_SRAL_No=SER-100\tSymbol=E100\tMsgID=100\tLink=1\tAdr="), "fields arrived: " + line);
             Check(line.EndsWith("\tMsgQuery=answer=yes"), "query arrived: " + line);
-            Check(!line.Contains("Adr=\t"), "address is sent: " + line);
+            string adr = line.Split('\t').First(f => f.StartsWith("Adr=")).Substring(4), err;
+            Equal(MachineFingerprint.GetSha256Fingerprint(), Evnevo.PassProtect2.Decode.DecryptStringAES(adr, QAStub.PassPhrase, out err), "address under the set passphrase " + err);
         }
 
         public static void AddMsgLogWithoutSerialSendsTheDefaultSerial()

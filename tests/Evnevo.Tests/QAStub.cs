@@ -10,6 +10,7 @@ namespace Evnevo.Tests
     internal static class QAStub
     {
         public const string ApiUrl = "http://localhost:5180/API/";
+        public const string PassPhrase = "test-pass";
         public static readonly string LogFile = Path.Combine(Path.GetTempPath(), "evnevo-tests-QAMsgLog.received.log");
         private static HttpListener listener;
 
@@ -32,6 +33,7 @@ namespace Evnevo.Tests
             string config = Path.Combine(Path.GetDirectoryName(typeof(QAAccess.QAAccessMain).Assembly.Location), "Evnevo.QAAccess.config");
             File.WriteAllText(config, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
                 + "<add key=\"Timeout\" value=\"3000\" /><add key=\"QAWebAPIUrl\" value=\"" + apiUrl + "\" />"
+                + "<add key=\"PassPhrase\" value=\"" + PassPhrase + "\" />"
                 + "</appSettings></configuration>");
         }
     }

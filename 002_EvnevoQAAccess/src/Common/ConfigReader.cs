@@ -1,7 +1,7 @@
 /*
- * Supplies the timeout and service URLs. Built-in defaults are set first, then any appSettings in
- * a config file beside this assembly overwrite them key by key. Each new instance reads the file
- * again.
+ * Supplies the timeout, service URLs and encryption passphrase. Built-in defaults are set first,
+ * then any appSettings in a config file beside this assembly overwrite them key by key; the
+ * passphrase has no default and comes from the file alone. Each new instance reads the file again.
  */
 using System.Collections.Generic;
 using System.Configuration;
@@ -75,6 +75,16 @@ namespace Evnevo.QAAccess.Common
             get
             {
                 return _DicValue["QAWebAPPUrl"];
+            }
+        }
+        /// <summary>
+        /// 暗号化パスフレーズ
+        /// </summary>
+        public string PassPhrase
+        {
+            get
+            {
+                return _DicValue["PassPhrase"];
             }
         }
     }

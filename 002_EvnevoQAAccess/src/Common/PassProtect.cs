@@ -1,6 +1,6 @@
 /*
- * Wraps the external encryption routine with a fixed passphrase and turns its error-text result
- * into exceptions.
+ * Wraps the external encryption routine with the passphrase set in the config file (PassPhrase)
+ * and turns its error-text result into exceptions.
  */
 using System;
 using System.Security.Cryptography;
@@ -12,7 +12,7 @@ namespace Evnevo.QAAccess.Common
     internal static class PassProtect
     {
         /// <summary>デフォルトソルト</summary>
-        private static readonly string _cmnPass = "YOUR_PASSPHRASE";
+        private static string _cmnPass => new ConfigReader().PassPhrase;
 
         /// <summary>
         /// あいまい型AES暗号
