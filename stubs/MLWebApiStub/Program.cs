@@ -1,11 +1,11 @@
 /*
  * Stub: a small working replacement of the ML web API, which can't be had here.
  * mono MLWebApiStub.exe [port] [consumer key] [consumer secret] listens on http://localhost:<port>/
- * (default 5090, example-key, example-secret). It checks the WSSE digest and Created time (UTC, within
- * 5 minutes) of api/user/autoregist and api/user/autoupdate and the OAuth 1.0 HMAC-SHA1 signature of every other call, keeps its users
- * and tokens in memory, gives each new user one login info (sid 1000 + n) with goods 1 to 3 and their
- * transaction details, and answers XML, or MLErrorInfo with an error code; a bad signature or an
- * unknown token answers 401.
+ * (default 5090, example-key, example-secret). It checks the WSSE digest and Created time (UTC,
+ * within 5 minutes) of api/user/autoregist and api/user/autoupdate and the OAuth 1.0 HMAC-SHA1
+ * signature of every other call, keeps its users and tokens in memory, gives each new user one
+ * login info (sid 1000 + n) with goods 1 to 3 and their transaction details, and answers XML, or
+ * MLErrorInfo with an error code; a bad signature or an unknown token answers 401.
  */
 using System;
 using System.Collections.Generic;
