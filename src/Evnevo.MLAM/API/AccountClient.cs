@@ -37,7 +37,6 @@ namespace Evnevo.MLAM.API
                 // Whole seconds since the Unix epoch; fractions are truncated, so 1.9 s gives 1.
                 UInt32 timestamp = (UInt32)st.TotalSeconds;
 
-                List<string> lstHeader = new List<string>();
                 var oauthParams = new Dictionary<string, string>();
                 // Each query parameter also goes into the signed set, so the signature covers it.
                 if (!string.IsNullOrEmpty(indcd))

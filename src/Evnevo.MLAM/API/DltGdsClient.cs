@@ -43,10 +43,10 @@ namespace Evnevo.MLAM.API
 
 
                 var oauthParams = new Dictionary<string, string>();
-                // Keys are lowercased to "gdsid" and "logininfosid". The body at 522-523 must use
+                // Keys are lowercased to "gdsid" and "logininfosid". The body below must use
                 // the same names and values, or the signed set differs from what is sent.
-                oauthParams.Add("gdsid".ToLower(), gdsid.ToString());
-                oauthParams.Add("logininfoSid".ToLower(), logininfosid.ToString());
+                oauthParams.Add(Defines.PrmGdSid.ToLower(), gdsid.ToString());
+                oauthParams.Add(Defines.PrmLoginSid.ToLower(), logininfosid.ToString());
 
                 Guid uuid = Guid.NewGuid();
                 oauthParams.Add("oauth_consumer_key", Settings.consumerKey);
@@ -63,10 +63,10 @@ namespace Evnevo.MLAM.API
                 }
 
                 // The body is built separately from the signed dictionary, so any change here must
-                // be mirrored at 504-505.
+                // be mirrored in the signed dictionary above.
                 List<string> prms = new List<string>();
                 prms.Add(string.Format(_PRMFMT, "gdsid", gdsid));
-                prms.Add(string.Format(_PRMFMT, "logininfoSid".ToLower(), logininfosid));
+                prms.Add(string.Format(_PRMFMT, Defines.PrmLoginSid.ToLower(), logininfosid));
                 string body = string.Join("&", prms.ToArray());
 
                 // 通信

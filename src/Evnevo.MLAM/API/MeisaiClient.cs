@@ -40,7 +40,6 @@ namespace Evnevo.MLAM.API
                 TimeSpan st = dt - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);    // UTCで1970/1/1からの秒数を含むTimeSpanオブジェクト
                 UInt32 timestamp = (UInt32)st.TotalSeconds;
 
-                List<string> lstHeader = new List<string>();
                 var oauthParams = new Dictionary<string, string>();
 
                 if (cInfo != null && cInfo.enddate > 0)
@@ -55,7 +54,7 @@ namespace Evnevo.MLAM.API
                 }
                 // The lowercase key "logininfosid" is used for both the query and the signature so
                 // they match.
-                string lId = "logininfoSid".ToLower();
+                string lId = Defines.PrmLoginSid.ToLower();
                 if (cInfo != null && cInfo.logininfoSid > 0)
                 {
                     gets[lId] = cInfo.logininfoSid.ToString();

@@ -89,13 +89,9 @@ namespace Evnevo.MLAM.API
                 lstHeader.Clear();
 
                 string signature = string.Empty;
-                string digest = string.Empty;
-                string b64 = string.Empty;
-                using (HMACSHA1 align = new HMACSHA1(Encoding.UTF8.GetBytes(hmac_str)))
+                using (HMACSHA1 hmac = new HMACSHA1(Encoding.UTF8.GetBytes(hmac_str)))
                 {
-                    byte[] hash = align.ComputeHash(Encoding.UTF8.GetBytes(hmac_txt));
-                    digest = Encoding.UTF8.GetString(hash);
-                    b64 = Convert.ToBase64String(hash);
+                    byte[] hash = hmac.ComputeHash(Encoding.UTF8.GetBytes(hmac_txt));
 
                     // Escaped because Base64 can contain '+', '/' and '=', and the value goes
                     // inside the header quotes.

@@ -38,7 +38,6 @@ namespace Evnevo.MLAM.API
                 TimeSpan st = dt - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);    // UTCで1970/1/1からの秒数を含むTimeSpanオブジェクト
                 UInt32 timestamp = (UInt32)st.TotalSeconds;
 
-                List<string> lstHeader = new List<string>();
                 var oauthParams = new Dictionary<string, string>();
                 // Property-to-key mapping is bCode→bracd, cCode→comcd, iCode→indcd and
                 // sCode→svccd.
