@@ -21,7 +21,7 @@ namespace Evnevo.QAAccess
     {
         #region プロパティ
         /// <summary>IPアドレス</summary>
-        private System.Net.IPAddress[] hostname
+        private IPAddress[] ipAddresses
         {
             get
             {
@@ -54,7 +54,7 @@ namespace Evnevo.QAAccess
                 , HttpUtility.UrlEncode(PassProtect.EncryptStringAES(s_sral_no))
                 , HttpUtility.UrlEncode(symbol)
                 , msgid
-                , HttpUtility.UrlEncode(PassProtect.EncryptStringAES(_GetIPAddress())))
+                , HttpUtility.UrlEncode(PassProtect.EncryptStringAES(_GetFingerprint())))
                 );
         }
         /// <summary>
@@ -62,7 +62,7 @@ namespace Evnevo.QAAccess
         /// </summary>
         public bool AddMsgLog(string s_sral_no, string symbol, int msgid, int link, out string strRet, string query=null)
         {
-            MsgLog a = new MsgLog();
+            MsgLog msgLog = new MsgLog();
 
             s_sral_no = string.IsNullOrEmpty(s_sral_no) ? "XXXX-XXXX-XXXXX-XXX" : s_sral_no;
             //ログデータ生成
@@ -72,20 +72,20 @@ namespace Evnevo.QAAccess
                 Symbol = symbol,
                 MsgID = msgid.ToString(),
                 Link = link,
-                IPAddress = _GetIPAddress() ,
+                IPAddress = _GetFingerprint() ,
                 MsgQuery = query
     };
             // Post catches failures during the request and reports them as false plus an error
             // message in strRet; errors raised while building MsgLog or the fingerprint are thrown
             // from here.
-            return a.Post(log, out strRet);
+            return msgLog.Post(log, out strRet);
         }
         #endregion
         #region private関数
         /// <summary>
         /// マシンフィンガープリント取得
         /// </summary>
-        private string _GetIPAddress()
+        private string _GetFingerprint()
         {
             return MachineFingerprint.GetSha256Fingerprint();
         }

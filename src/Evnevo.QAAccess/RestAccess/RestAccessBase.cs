@@ -31,7 +31,7 @@ namespace Evnevo.QAAccess.RestAccess
         /// <summary>URI</summary>
         protected string _uri;
         /// <summary>属性</summary>
-        protected System.Collections.Specialized.NameValueCollection _params = new NameValueCollection();
+        protected NameValueCollection _params = new NameValueCollection();
         #endregion
         public RestAccessBase()
         {
@@ -45,7 +45,7 @@ namespace Evnevo.QAAccess.RestAccess
             string encodedString = "={}";
             // The caller's data travels as the URL query string. UriBuilder adds the leading
             // question mark and replaces any query already present in _uri.
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(new System.UriBuilder(_uri) { Query = query }.Uri);
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(new UriBuilder(_uri) { Query = query }.Uri);
             req.Timeout = _timeout;
             req.Method = "POST";
             req.ContentType = "application/x-www-form-urlencoded";
@@ -58,7 +58,7 @@ namespace Evnevo.QAAccess.RestAccess
             }
             // GetResponse throws WebException on an HTTP error status or a timeout, and that
             // exception reaches the caller; disposing the stream releases the connection.
-            using (Stream stream = ((HttpWebResponse)req.GetResponse()).GetResponseStream())
+            using (Stream stream = req.GetResponse().GetResponseStream())
             {
             }
         }
