@@ -61,13 +61,13 @@ namespace Evnevo.CSBridge
             // is not passed back to the caller.
             strRet = string.Empty;
 
-            BackgroundWorker bDdMsgLog = new BackgroundWorker();
-            bDdMsgLog.DoWork += _AddMsgLog_DoWork;
+            BackgroundWorker addMsgLogWorker = new BackgroundWorker();
+            addMsgLogWorker.DoWork += _AddMsgLog_DoWork;
 
             // _AddMsgLog_DoWork reads these by position as string, string, int, int, so the order
             // and types must match. True is returned before the send runs, so it says nothing
             // about success.
-            bDdMsgLog.RunWorkerAsync(new object[] { s_sral_no, symbol, msgid, link });
+            addMsgLogWorker.RunWorkerAsync(new object[] { s_sral_no, symbol, msgid, link });
 
             return true;
         }
@@ -79,8 +79,6 @@ namespace Evnevo.CSBridge
             string symbol = (string)inArgs[1];
             int msgid = (int)inArgs[2];
             int link = (int)inArgs[3];
-
-            BackgroundWorker bw = (BackgroundWorker)sender;
 
             QAAccessMain qaAccess = new QAAccessMain();
             string strRet;

@@ -24,7 +24,7 @@ namespace Evnevo.CSBridge.CSVHelper
 
             if (!File.Exists(_LocalMsgLogPath))
             {
-                using (StreamWriter csv = new StreamWriter(new FileStream(_LocalMsgLogPath, FileMode.Create, FileAccess.ReadWrite)) { })
+                using (StreamWriter csv = new StreamWriter(new FileStream(_LocalMsgLogPath, FileMode.Create, FileAccess.ReadWrite)))
                 {
                     csv.Close();
                 }

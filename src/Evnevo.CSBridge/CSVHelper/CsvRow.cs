@@ -77,7 +77,7 @@ namespace Evnevo.CSBridge.CSVHelper
                 return false;
 
             int pos = 0;
-            int rows = 0;
+            int fields = 0;
 
             while (pos < row.LineText.Length)
             {
@@ -126,12 +126,12 @@ namespace Evnevo.CSBridge.CSVHelper
                 }
 
                 // Add field to list
-                if (rows < row.Count)
-                    row[rows] = value;
+                if (fields < row.Count)
+                    row[fields] = value;
                 else
                     row.Add(value);
                 // Counts the fields read on this line.
-                rows++;
+                fields++;
 
                 // Eat up to and including next comma
                 while (pos < row.LineText.Length && row.LineText[pos] != ',')
@@ -143,8 +143,8 @@ namespace Evnevo.CSBridge.CSVHelper
                     pos++;
             }
             // Delete any unused items
-            while (row.Count > rows)
-                row.RemoveAt(rows);
+            while (row.Count > fields)
+                row.RemoveAt(fields);
 
             // Return true if any columns read
             return (row.Count > 0);
