@@ -58,22 +58,22 @@ namespace Evnevo.PassProtect2
 
 
 				// base64文字列をバイトの配列に復元する
-				byte[] toEncryptArray = Convert.FromBase64String(PrtcString);
+				byte[] toDecryptArray = Convert.FromBase64String(PrtcString);
 				
 				// 復号用Decryptorの取得
-				var encryptor = rijndaelCSP.CreateDecryptor(CommonKey, CommonIV);
+				var decryptor = rijndaelCSP.CreateDecryptor(CommonKey, CommonIV);
 
 				// CryptoStreamへ入力するMemoryStream
-				using (var msEncrypt = new MemoryStream(toEncryptArray))
+				using (var msDecrypt = new MemoryStream(toDecryptArray))
 				{
 					// 出力用CryptoStream
-					using (var csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Read))
+					using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
 					{
 						// 出力用StreamReader
-						using (var sw = new StreamReader(csEncrypt))
+						using (var sr = new StreamReader(csDecrypt))
 						{
 							// 出力用StreamReaderから復号化された文字列を取り出す
-							Dcdstring = sw.ReadToEnd();
+							Dcdstring = sr.ReadToEnd();
 						}
 					}
 				}
