@@ -13,9 +13,9 @@ namespace Evnevo.MLAM.API
     {
         private const string ErrNoData = "PD10101";
 
-        private const string scheme = "api/account/list";
+        private const string urlPath = "api/account/list";
 
-        public AccountClient() : base(scheme, "GET")
+        public AccountClient() : base(urlPath, "GET")
         {
             base.HeadKey = "Authorization";
         }

@@ -27,10 +27,10 @@ namespace Evnevo.MLAM.API
 
 
 
-        private const string scheme = "api/user/autoregist";
+        private const string urlPath = "api/user/autoregist";
 
 
-        public AddMlUserClient() : base(scheme, "POST")
+        public AddMlUserClient() : base(urlPath, "POST")
         {
             base.HeadKey = "X-WSSE";
         }

@@ -18,10 +18,10 @@ namespace Evnevo.MLAM.API
         private const string ErrNoData = "PD10709";
 
 
-        private const string scheme = "api/goods/delete";
+        private const string urlPath = "api/goods/delete";
 
 
-        public DltGdsClient() : base(scheme, "POST") 
+        public DltGdsClient() : base(urlPath, "POST") 
         {
             base.HeadKey = "Authorization";
         }

@@ -12,9 +12,9 @@ namespace Evnevo.MLAM.API
     {
         private const string ErrDelete = "PD20801";
 
-        private const string scheme = "api/user/delete";
+        private const string urlPath = "api/user/delete";
 
-        public DltUserClient() : base(scheme, "POST")
+        public DltUserClient() : base(urlPath, "POST")
         {
             base.HeadKey = "Authorization";
         }

@@ -16,9 +16,9 @@ namespace Evnevo.MLAM.API
         private const string ErrNoData = "PD30101";
 
 
-        private const string scheme = "api/sechash/refer";
+        private const string urlPath = "api/sechash/refer";
 
-        public HashReferClient() : base(scheme, "GET")
+        public HashReferClient() : base(urlPath, "GET")
         {
             base.HeadKey = "Authorization";
         }

@@ -16,9 +16,9 @@ namespace Evnevo.MLAM.API
         private const string ErrNoDataGid = "PD10203";
 
 
-        private const string scheme = "api/meisai/list";
+        private const string urlPath = "api/meisai/list";
 
-        public MeisaiClient() : base(scheme, "GET")
+        public MeisaiClient() : base(urlPath, "GET")
         {
             base.HeadKey = "Authorization";
         }

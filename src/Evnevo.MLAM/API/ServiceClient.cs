@@ -14,9 +14,9 @@ namespace Evnevo.MLAM.API
         private const string ErrNotDef = "PD00501";
         private const string ErrNoData = "PD00502";
 
-        private const string scheme = "api/search/service";
+        private const string urlPath = "api/search/service";
 
-        public ServiceClient() : base(scheme, "GET")
+        public ServiceClient() : base(urlPath, "GET")
         {
             base.HeadKey = "Authorization";
         }

@@ -14,9 +14,9 @@ namespace Evnevo.MLAM.API
     {
         private const string ErrNoData = "PD00101";
 
-        private const string scheme = "oauth/access_token";
+        private const string urlPath = "oauth/access_token";
 
-        public TokenClient() : base(scheme, Defines.POSTMETHOD)
+        public TokenClient() : base(urlPath, Defines.POSTMETHOD)
         {
             base.HeadKey = Defines.AuthHeadKey;
         }

@@ -23,10 +23,10 @@ namespace Evnevo.MLAM.API
         private const string ErrNoData = "PD22002";
         private const string ErrUpdate = "PD22003";
 
-        private const string scheme = "api/user/autoupdate";
+        private const string urlPath = "api/user/autoupdate";
 
 
-        public UpdMlUserClient() : base(scheme, "POST")
+        public UpdMlUserClient() : base(urlPath, "POST")
         {
             base.HeadKey = "X-WSSE";
         }
