@@ -35,12 +35,12 @@ namespace Evnevo.PassProtect2
 				
 				// 共通鍵を作成する
 				byte[] bKeySalt = new UTF8Encoding().GetBytes("SALT_PLACEHOLDER"); // 塩を作成
-				var salt = new Rfc2898DeriveBytes(sCommonPassword, bKeySalt); // Rfc2898DeriveBytesへ入力値と塩を設定
-				salt.IterationCount = 10000; // ハッシュ計算を行う繰り返し回数
+				var deriveBytes = new Rfc2898DeriveBytes(sCommonPassword, bKeySalt); // Rfc2898DeriveBytesへ入力値と塩を設定
+				deriveBytes.IterationCount = 10000; // ハッシュ計算を行う繰り返し回数
 
 				// Rfc2898DeriveBytesから指定した長さのハッシュ値を取得
-				CommonKey = salt.GetBytes(iCommonKeySize);
-				CommonIV = salt.GetBytes(iVectorSize);
+				CommonKey = deriveBytes.GetBytes(iCommonKeySize);
+				CommonIV = deriveBytes.GetBytes(iVectorSize);
 			}
 			catch (Exception ex)
 			{
